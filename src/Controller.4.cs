@@ -82,7 +82,7 @@ namespace Pelsarix.Controller
             {
                 i32Variable = 0;
                 Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.i32_iopp : Item.eItemTypes.i32_iovar);
+                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pinteger32 : Item.eItemTypes.integer32);
                 // Unlike ReadItem, a transport error from the group read is passed back to the
                 // caller unchanged.
                 ErrorResponse e = ReadGroupItems(c, 0, c.Length);
@@ -104,7 +104,7 @@ namespace Pelsarix.Controller
             {
                 i64Variable = 0;
                 Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.i64_iopp : Item.eItemTypes.i64_iovar);
+                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pinteger64 : Item.eItemTypes.integer64);
                 ErrorResponse e = ReadGroupItems(c, 0, c.Length);
                 if (e != ErrorResponse.Success) return e;
                 if (c[0].bSuccess)
@@ -124,7 +124,7 @@ namespace Pelsarix.Controller
             {
                 f32Variable = 0;
                 Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.f32_iopp : Item.eItemTypes.f32_iovar);
+                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pfloat32 : Item.eItemTypes.float32);
                 ErrorResponse e = ReadGroupItems(c, 0, c.Length);
                 if (e != ErrorResponse.Success) return e;
                 if (c[0].bSuccess)
@@ -147,7 +147,7 @@ namespace Pelsarix.Controller
             {
                 f32Variable = 0;
                 Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.uptimer_iopp : Item.eItemTypes.uptimer_iovar);
+                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.puptimer : Item.eItemTypes.uptimer);
                 ErrorResponse e = ReadGroupItems(c, 0, c.Length);
                 if (e != ErrorResponse.Success) return e;
                 if (c[0].bSuccess)
@@ -167,7 +167,7 @@ namespace Pelsarix.Controller
             {
                 f32Variable = 0;
                 Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.downtimer_iopp : Item.eItemTypes.downtimer_iovar);
+                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pdowntimer : Item.eItemTypes.downtimer);
                 ErrorResponse e = ReadGroupItems(c, 0, c.Length);
                 if (e != ErrorResponse.Success) return e;
                 if (c[0].bSuccess)
@@ -190,7 +190,7 @@ namespace Pelsarix.Controller
             {
                 sVariable = "";
                 Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.string_iopp : Item.eItemTypes.string_iovar);
+                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pstringvariable : Item.eItemTypes.stringvariable);
                 ErrorResponse e = ReadGroupItems(c, 0, c.Length);
                 if (e != ErrorResponse.Success) return e;
                 if (c[0].bSuccess)
@@ -215,7 +215,7 @@ namespace Pelsarix.Controller
                 i32aryTable = null;
                 Item[] c = NewItemList(1);
                 c[0].SetRead(sTag,
-                    bTagIsPointer ? Item.eItemTypes.i32_iopp_table : Item.eItemTypes.i32_iovar_table,
+                    bTagIsPointer ? Item.eItemTypes.pinteger32table : Item.eItemTypes.integer32table,
                     i32StartIndex, i32Quantity);
                 ErrorResponse e = ReadGroupItems(c, 0, c.Length);
                 if (e != ErrorResponse.Success) return e;
@@ -237,7 +237,7 @@ namespace Pelsarix.Controller
                 i64aryTable = null;
                 Item[] c = NewItemList(1);
                 c[0].SetRead(sTag,
-                    bTagIsPointer ? Item.eItemTypes.i64_iopp_table : Item.eItemTypes.i64_iovar_table,
+                    bTagIsPointer ? Item.eItemTypes.pinteger64table : Item.eItemTypes.integer64table,
                     i32StartIndex, i32Quantity);
                 ErrorResponse e = ReadGroupItems(c, 0, c.Length);
                 if (e != ErrorResponse.Success) return e;
@@ -259,7 +259,7 @@ namespace Pelsarix.Controller
                 f32aryTable = null;
                 Item[] c = NewItemList(1);
                 c[0].SetRead(sTag,
-                    bTagIsPointer ? Item.eItemTypes.f32_iopp_table : Item.eItemTypes.f32_iovar_table,
+                    bTagIsPointer ? Item.eItemTypes.pfloat32table : Item.eItemTypes.float32table,
                     i32StartIndex, i32Quantity);
                 ErrorResponse e = ReadGroupItems(c, 0, c.Length);
                 if (e != ErrorResponse.Success) return e;
@@ -281,7 +281,7 @@ namespace Pelsarix.Controller
                 saryTable = null;
                 Item[] c = NewItemList(1);
                 c[0].SetRead(sTag,
-                    bTagIsPointer ? Item.eItemTypes.string_iopp_table : Item.eItemTypes.string_iovar_table,
+                    bTagIsPointer ? Item.eItemTypes.pstringtable : Item.eItemTypes.stringtable,
                     i32StartIndex, i32Quantity);
                 ErrorResponse e = ReadGroupItems(c, 0, c.Length);
                 if (e != ErrorResponse.Success) return e;
@@ -306,7 +306,7 @@ namespace Pelsarix.Controller
             {
                 eStatus = eChartStatus.Stopped;
                 Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.chartstatus_iopp : Item.eItemTypes.chartstatus_iovar);
+                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pchart : Item.eItemTypes.chart);
                 ErrorResponse e = ReadGroupItems(c, 0, c.Length);
                 if (e != ErrorResponse.Success) return e;
                 if (c[0].bSuccess)
@@ -481,6 +481,7 @@ namespace Pelsarix.Controller
                                 Items[k].SetFlags(false, -i16Short);
                                 continue;  // this is an abnormal exit
                             }
+                            Items[k].SetFlags(true, 0);
                             break;
                         case Item.eItemTypes.firmwareversion:
                         case Item.eItemTypes.partnumber:

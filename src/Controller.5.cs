@@ -1168,8 +1168,8 @@ namespace Pelsarix.Controller
                                     ResetCommandBuffer();
 
                                     // compose the command
-                                    int i32Day = (int)oDateTime.DayOfWeek;
-                                    // DayOfWeek counts from Sunday as 0, and only the last two
+                                    int i32Day = oDateTime.Day;
+                                    // I!DAY takes the day of the month, and only the last two
                                     // digits of the year are sent.
                                     sCommand = oDateTime.Month.ToString(globalControllerNumberFormat) + " I!MTH " +
                                         i32Day.ToString(globalControllerNumberFormat) + " I!DAY " +
@@ -1243,7 +1243,7 @@ namespace Pelsarix.Controller
                                     // first, make sure the array is the right size
                                     if (aryItems[i32IndexAccess].aryVariantReadWriteData[0].i32ary.Length != 6)
                                     {
-                                        // abort - we need precisely six components in our array, since they're to be (in order): Month, DayOfWeek, Year, Hour, Minute, Second
+                                        // abort - we need precisely six components in our array, since they're to be (in order): Month, Day, Year, Hour, Minute, Second
                                         return ErrorResponse.ItemFault;
                                     }
 

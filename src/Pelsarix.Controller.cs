@@ -25,10 +25,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -58,11 +58,11 @@ namespace Pelsarix.Controller
 				Item.eItemTypes eType;
 				if (bTagIsPointer)
 				{
-					eType = Item.eItemTypes.ptAnalogPointAttribute;
+					eType = Item.eItemTypes.papoint;
 				}
 				else
 				{
-					eType = Item.eItemTypes.tAnalogPointAttribute;
+					eType = Item.eItemTypes.apoint;
 				}
 
 				// make sure analogattribute is correct
@@ -95,10 +95,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -141,11 +141,11 @@ namespace Pelsarix.Controller
 				Item.eItemTypes eType;
 				if (bTagIsPointer)
 				{
-					eType = Item.eItemTypes.ptDiscretePointAttribute;
+					eType = Item.eItemTypes.pdpoint;
 				}
 				else
 				{
-					eType = Item.eItemTypes.tDiscretePointAttribute;
+					eType = Item.eItemTypes.dpoint;
 				}
 				
 				Item[] itemaryTemp = NewItemList(1);
@@ -161,10 +161,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -193,11 +193,11 @@ namespace Pelsarix.Controller
 
 			if (bTagIsPointer)
 			{
-				eType = Item.eItemTypes.ptUpTimerVariable;
+				eType = Item.eItemTypes.puptimer;
 			}
 			else
 			{
-				eType = Item.eItemTypes.tUpTimerVariable;
+				eType = Item.eItemTypes.uptimer;
 			}
 
 			Item[] itemaryTemp = NewItemList(1);
@@ -211,10 +211,10 @@ namespace Pelsarix.Controller
 			Int32 i32ErrorItemNumber;
 
 			// Powertags API Function Return Variable
-			PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+			ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 			// Check for communication success
-			if (rc != PowerTagsReturnCode.Success)
+			if (rc != ErrorResponse.Success)
 			{
 				return ErrorResponse.CommunicationFault;
 			}
@@ -244,11 +244,11 @@ namespace Pelsarix.Controller
 
 				if (bTagIsPointer)
 				{
-					eType = Item.eItemTypes.ptDownTimerVariable;
+					eType = Item.eItemTypes.pdowntimer;
 				}
 				else
 				{
-					eType = Item.eItemTypes.tDownTimerVariable;
+					eType = Item.eItemTypes.downtimer;
 				}
 
 				Item[] itemaryTemp = NewItemList(1);
@@ -262,10 +262,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -296,11 +296,11 @@ namespace Pelsarix.Controller
 
 				if (bTagIsPointer)
 				{
-					eType = Item.eItemTypes.pVariable32bitfloat;
+					eType = Item.eItemTypes.pfloat32;
 				}
 				else
 				{
-					eType = Item.eItemTypes.tVariable32bitfloat;
+					eType = Item.eItemTypes.float32;
 				}
 
 				Item[] itemaryTemp = NewItemList(1);
@@ -314,10 +314,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -349,11 +349,11 @@ namespace Pelsarix.Controller
 
 				if (bTagIsPointer)
 				{
-					eType = Item.eItemTypes.pTable32bitfloat;
+					eType = Item.eItemTypes.pfloat32table;
 				}
 				else
 				{
-					eType = Item.eItemTypes.tTable32bitfloat;
+					eType = Item.eItemTypes.float32table;
 				}
 
 				Item[] itemaryTemp = NewItemList(1);
@@ -371,10 +371,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -404,11 +404,11 @@ namespace Pelsarix.Controller
 
 				if (bTagIsPointer)
 				{
-					eType = Item.eItemTypes.pVariable32bitinteger;
+					eType = Item.eItemTypes.pinteger32;
 				}
 				else
 				{
-					eType = Item.eItemTypes.tVariable32bitinteger;
+					eType = Item.eItemTypes.integer32;
 				}
 
 				Item[] itemaryTemp = NewItemList(1);
@@ -422,10 +422,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -456,11 +456,11 @@ namespace Pelsarix.Controller
 
 				if (bTagIsPointer)
 				{
-					eType = Item.eItemTypes.pTable32bitinteger;
+					eType = Item.eItemTypes.pinteger32table;
 				}
 				else
 				{
-					eType = Item.eItemTypes.tTable32bitinteger;
+					eType = Item.eItemTypes.integer32table;
 				}
 
 				Item[] itemaryTemp = NewItemList(1);
@@ -476,10 +476,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -528,10 +528,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -561,11 +561,11 @@ namespace Pelsarix.Controller
 
 				if (bTagIsPointer)
 				{
-					eType = Item.eItemTypes.pVariable64bitinteger;
+					eType = Item.eItemTypes.pinteger64;
 				}
 				else
 				{
-					eType = Item.eItemTypes.tVariable64bitinteger;
+					eType = Item.eItemTypes.integer64;
 				}
 
 				Item[] itemaryTemp = NewItemList(1);
@@ -579,10 +579,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -612,11 +612,11 @@ namespace Pelsarix.Controller
 
 				if (bTagIsPointer)
 				{
-					eType = Item.eItemTypes.pTable64bitinteger;
+					eType = Item.eItemTypes.pinteger64table;
 				}
 				else
 				{
-					eType = Item.eItemTypes.tTable64bitinteger;
+					eType = Item.eItemTypes.integer64table;
 				}
 
 				Item[] itemaryTemp = NewItemList(1);
@@ -632,10 +632,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -696,16 +696,16 @@ namespace Pelsarix.Controller
 				// The tag extension comes from the chart object type, not from the command type in
 				// eType. The pointer ("p") commands map to the pointer chart type, and all others
 				// map to the plain chart type.
-				itemaryTemp[0].sTag = Item.AddTagExtension(sTag, bPinned ? Item.eItemTypes.pStrategyLogicChart : Item.eItemTypes.tStrategyLogicChart); 
+				itemaryTemp[0].sTag = Item.AddTagExtension(sTag, bPinned ? Item.eItemTypes.pchart : Item.eItemTypes.chart); 
 				itemaryTemp[0].eType = eType;
 
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -735,11 +735,11 @@ namespace Pelsarix.Controller
 
 				if (bTagIsPointer)
 				{
-					eType = Item.eItemTypes.pVariableString;
+					eType = Item.eItemTypes.pstringvariable;
 				}
 				else
 				{
-					eType = Item.eItemTypes.tVariableString;
+					eType = Item.eItemTypes.stringvariable;
 				}
 
 				Item[] itemaryTemp = NewItemList(1);
@@ -753,10 +753,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
@@ -787,11 +787,11 @@ namespace Pelsarix.Controller
 
 				if (bTagIsPointer)
 				{
-					eType = Item.eItemTypes.pTableString;
+					eType = Item.eItemTypes.pstringtable;
 				}
 				else
 				{
-					eType = Item.eItemTypes.tTableString;
+					eType = Item.eItemTypes.stringtable;
 				}
 
 				Item[] itemaryTemp = NewItemList(1);
@@ -807,10 +807,10 @@ namespace Pelsarix.Controller
 				Int32 i32ErrorItemNumber;
 
 				// Powertags API Function Return Variable
-				PowerTagsReturnCode rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
+				ErrorResponse rc = WriteSingleItems(itemaryTemp, 0, 1, out i32ErrorItemNumber);
 
 				// Check for communication success
-				if (rc != PowerTagsReturnCode.Success)
+				if (rc != ErrorResponse.Success)
 				{
 					return ErrorResponse.CommunicationFault;
 				}
