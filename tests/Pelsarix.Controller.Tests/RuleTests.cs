@@ -125,5 +125,66 @@ namespace Pelsarix.Controller.Tests
             Assert.Equal("PTR_T", Item.AddTagExtension("T", Item.eItemTypes.ppid));
             Assert.Equal("", Item.AddTagExtension("T", Item.eItemTypes.timedate));
         }
+
+        [Fact]
+        public void ChartStatusReadsTheLowTwoBitsOfAChartOnly()
+        {
+            Item item = new Item();
+            item.SetRead("Chart", Item.eItemTypes.chart);
+            item.aryVariantReadWriteData = Item.NewVariantDataArray(1);
+            item.SetFlags(true, 0);
+            int[] ai = { 0, 1, 2, 3, 5 };
+            eChartStatus[] expected = { eChartStatus.Stopped, eChartStatus.Running, eChartStatus.Suspended, eChartStatus.Suspended, eChartStatus.Running };
+            for (int i = 0; i < ai.Length; i++)
+            {
+                item.aryVariantReadWriteData[0].i32 = ai[i];
+                eChartStatus status;
+                Assert.True(item.GetData(out status));
+                Assert.Equal(expected[i], status);
+            }
+
+            item.eType = Item.eItemTypes.integer32;
+            eChartStatus notAChart;
+            Assert.False(item.GetData(out notAChart));
+        }
+
+        [Fact]
+        public void PointAndPidDataRefuseAnAttributeNotRequested()
+        {
+            Item analog = new Item();
+            analog.SetAnalogRead("Tank", Item.eItemTypes.apoint, new[] { Item.eAnalogPointAttributes.eu }, 1);
+            analog.aryVariantReadWriteData = Item.NewVariantDataArray(1);
+            analog.aryVariantReadWriteData[0].apoint = new DataPointInformation { u32IntFeature1 = Endian.SingleToUInt32(2.5f) };
+            analog.eDataAccessMethod = FastDataAccessEnumerations.Version1;
+            analog.SetFlags(true, 0);
+            float f32;
+            Assert.True(analog.GetAnalogData(Item.eAnalogPointAttributes.eu, out f32));
+            Assert.Equal(2.5f, f32);
+            Assert.False(analog.GetAnalogData(Item.eAnalogPointAttributes.maximum, out f32));
+
+            Item discrete = new Item();
+            discrete.SetDiscreteRead("Pump", Item.eItemTypes.dpoint, new[] { Item.eDiscretePointAttributes.state }, 1);
+            discrete.aryVariantReadWriteData = Item.NewVariantDataArray(1);
+            discrete.aryVariantReadWriteData[0].dpoint = new DataPointInformation { u8IntLatch = 0x05, u32IntFeature1 = 3 };
+            discrete.eDataAccessMethod = FastDataAccessEnumerations.Version1;
+            discrete.SetFlags(true, 0);
+            bool b;
+            Assert.True(discrete.GetDiscreteData(Item.eDiscretePointAttributes.state, out b));
+            Assert.True(b);
+            Assert.False(discrete.GetDiscreteData(Item.eDiscretePointAttributes.onlatch, out b));
+            int i32;
+            Assert.False(discrete.GetDiscreteData(Item.eDiscretePointAttributes.counter, out i32));
+
+            Item pid = new Item();
+            pid.SetPidRead("Loop", Item.eItemTypes.pid, new[] { Item.ePidAttributes.setpoint }, 1);
+            pid.aryVariantReadWriteData = Item.NewVariantDataArray(1);
+            pid.aryVariantReadWriteData[0].pid = new PacPid();
+            pid.aryVariantReadWriteData[0].pid.Ival.f32Pid_Setpoint = 4f;
+            pid.SetFlags(true, 0);
+            Assert.True(pid.GetPidData(Item.ePidAttributes.setpoint, out f32));
+            Assert.Equal(4f, f32);
+            Assert.False(pid.GetPidData(Item.ePidAttributes.input, out f32));
+            Assert.False(pid.GetPidData(Item.ePidAttributes.automanual, out b));
+        }
     }
 }
