@@ -1074,6 +1074,44 @@ namespace Pelsarix.Controller
             }                                          
         }
 
+        /// <summary>
+        /// Reads up to i32Entries entries of the controller's message queue, at most 1000. The out
+        /// array stays null unless the call returns Success.
+        /// </summary>
+        /// <returns>
+        /// Success if the read succeeds
+        /// ItemFault if the item is not available
+        /// CommunicationFault if any kind of TCP transaction fails on the TCP connection.
+        /// </returns>
+        public ErrorResponse ReadMessageQueue(int i32Entries, out MessageEntry[] aryEntries)
+        {
+            lock (objLock)
+            {
+                aryEntries = null;
+
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(Item.eItemTypes.getmessagequeue);
+                // SetRead leaves objVariantArgument as it was, so the count is set after it.
+                aryItems[0].objVariantArgument = new Item.VariantData();
+                aryItems[0].objVariantArgument.i32 = i32Entries;
+
+                if (ReadSingleItems(aryItems, 0, 1) != 0)
+                {
+                    return ErrorResponse.CommunicationFault;
+                }
+
+                if (aryItems[0].bSuccess)
+                {
+                    aryEntries = aryItems[0].aryVariantReadWriteData[0].msgary;
+                    return ErrorResponse.Success;
+                }
+                else
+                {
+                    return ErrorResponse.ItemFault;
+                }
+            }
+        }
+
         #endregion
     }
 }

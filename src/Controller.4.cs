@@ -800,6 +800,10 @@ namespace Pelsarix.Controller
                                 }
                                 aryMessageEntries[i].sSubroutineName = AsciiEncoding.GetString(ab2);
                             }
+                            Items[k].aryVariantReadWriteData = new Item.VariantData[1];
+                            Items[k].aryVariantReadWriteData[0] = new Item.VariantData();
+                            Items[k].aryVariantReadWriteData[0].msgary = aryMessageEntries;
+                            Items[k].SetFlags(true, 0);
                             break;
                     }
                 }

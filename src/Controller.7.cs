@@ -204,6 +204,10 @@ namespace Pelsarix.Controller
 				/// Class for holding PID data.
 				/// </summary>
 				internal PacPid pid;
+				/// <summary>
+				/// Entries of the controller's message queue.
+				/// </summary>
+				internal MessageEntry[] msgary;
 
 				/// <summary>
 				/// Method initializes all internal items.

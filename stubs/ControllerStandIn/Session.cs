@@ -16,7 +16,7 @@ namespace ControllerStandIn
             "PAVAIL", "FileSpaceFree", "GetSystemTime", "AUTORUN@I", "ERRORCOUNT@", "CLEARERRORS", "ANY.TASKS?",
             "FILENAME", "TIMESTAMP", "DATESTAMP", "PTIME", "PDATE", ".\"", "TX.OBJS", "@!", "F@!T", "$#IN",
             "$TABLE@", "TRange!", "START.T", "STOP.T", "SUSP.T", "CONT.T", "I!MTH", "I!DAY", "I!YRS", "I!HRS",
-            "I!MTS", "I!SEC", "_END", "_RUN"
+            "I!MTS", "I!SEC", "_END", "_RUN", "MSG.READ"
         };
 
         readonly StandIn standIn;
@@ -330,6 +330,32 @@ namespace ControllerStandIn
                     break;
                 case "_RUN":
                     standIn.Run();
+                    break;
+                case "MSG.READ":
+                    // 0 <n> -1 MSG.READ: the oldest n entries, each a refusal's date, time,
+                    // status as the error code, and the refused command as the message.
+                    Pop();
+                    long n = Math.Max(0, Math.Min(PopInt(), standIn.messages.Count));
+                    PopInt();
+                    I32(output, n);
+                    for (int k = 0; k < n; k++)
+                    {
+                        Message message = standIn.messages[k];
+                        I16(output, 0);
+                        Put(output, message.When.ToString("MM/dd/yy", StandIn.Inv));
+                        Put(output, message.When.ToString("HH:mm:ss", StandIn.Inv));
+                        I32(output, 0); // severity
+                        I32(output, 0); // block id
+                        I32(output, 0); // line number
+                        I16(output, message.Code);
+                        I16(output, 0); // I/O command
+                        I16(output, 0); // subcommand
+                        foreach (string field in new[] { "", message.Command, "" }) // task, message, subroutine
+                        {
+                            I16(output, field.Length);
+                            Put(output, field);
+                        }
+                    }
                     break;
                 default:
                     if (StandIn.IsTag(token))

@@ -269,6 +269,33 @@ namespace Pelsarix.Controller.Tests
         }
 
         [Fact]
+        public void MessageQueueGivesTheRefusedCommands()
+        {
+            using (Connected c = new Connected())
+            {
+                Assert.Equal(ErrorResponse.CommunicationFault, c.Controller.Write32BitIntegerVariable("Missing", false, 5));
+                Assert.Equal(ErrorResponse.CommunicationFault, c.Controller.Write32BitFloatTable("Curve", false, new float[2], 399, 2));
+
+                MessageEntry[] entries;
+                Assert.Equal(ErrorResponse.Success, c.Controller.ReadMessageQueue(10, out entries));
+                Assert.Equal(2, entries.Length);
+                Assert.Equal(-28, entries[0].i16ErrorCode);
+                Assert.Equal("5 ^Missing @!", entries[0].sObjectNameOrMessage);
+                Assert.Equal(-12, entries[1].i16ErrorCode);
+                Assert.Equal("401 399 }Curve TRange!", entries[1].sObjectNameOrMessage);
+                string sClock;
+                Assert.Equal(ErrorResponse.Success, c.Controller.ReadItem(Item.eItemTypes.timedate, out sClock));
+                Assert.Equal(sClock.Substring(12), entries[1].sDate);
+                Assert.Matches(@"^\d\d:\d\d:\d\d$", entries[1].sTime);
+                Assert.Equal("", entries[1].sTaskName);
+
+                Assert.Equal(ErrorResponse.Success, c.Controller.WriteClearControllerMessageQueue());
+                Assert.Equal(ErrorResponse.Success, c.Controller.ReadMessageQueue(10, out entries));
+                Assert.Empty(entries);
+            }
+        }
+
+        [Fact]
         public void AnalogPointKeepsItsValueAndItsRange()
         {
             using (Connected c = new Connected())
