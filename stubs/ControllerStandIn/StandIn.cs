@@ -97,8 +97,8 @@ namespace ControllerStandIn
         DateTime clockSet = DateTime.Now;
         readonly Stopwatch clockRun = Stopwatch.StartNew();
         internal readonly string StrategyFile, Firmware, PartNumber;
-        string strategyName = "";
-        bool autorun;
+        internal string StrategyName = "";
+        internal bool Autorun;
 
         TcpListener listener;
         readonly List<Socket> sockets = new List<Socket>();
@@ -120,8 +120,8 @@ namespace ControllerStandIn
                 if (line.Length == 0 || line[0] == '#')
                     continue;
                 string[] f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                if (f[0] == "strategy") { strategyName = f[1]; continue; }
-                if (f[0] == "autorun") { autorun = f[1] == "1"; continue; }
+                if (f[0] == "strategy") { StrategyName = f[1]; continue; }
+                if (f[0] == "autorun") { Autorun = f[1] == "1"; continue; }
 
                 Obj o = new Obj { Kind = f[0], Name = f[1] };
                 string first = f.Length > 2 ? f[2] : "0";
@@ -174,7 +174,7 @@ namespace ControllerStandIn
             foreach (Obj o in objects.Values)
                 if (o.TargetName != null)
                     o.Target = objects[o.TargetName];
-            if (autorun)
+            if (Autorun)
                 Run();
         }
 
@@ -399,8 +399,6 @@ namespace ControllerStandIn
         }
 
         internal TimeSpan Uptime { get { return uptime.Elapsed; } }
-        internal string StrategyName { get { return strategyName; } }
-        internal bool Autorun { get { return autorun; } }
 
         #endregion
     }
