@@ -319,8 +319,7 @@ namespace ControllerStandIn
         /// <summary>Charts: 0 stopped, 1 running, 3 running and suspended.</summary>
         internal void Run()
         {
-            foreach (Obj chart in charts)
-                chart.Int = 0;
+            End();
             if (charts.Count > 0)
                 charts[0].Int = 1;
         }
