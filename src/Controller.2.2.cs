@@ -79,7 +79,7 @@ namespace Pelsarix.Controller
                     ClientSocket.ReceiveBufferSize = 262144;
                     ClientSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
                     ClientSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Debug, true);
-                    // Blocking is set here, then turned off below for the connect.
+                    // Blocking is set here, turned off below for the connect and set again after it.
                     ClientSocket.Blocking = true;
                     // NoDelay turns off Nagle batching, so short commands are sent at once.
                     ClientSocket.NoDelay = true;
@@ -87,7 +87,7 @@ namespace Pelsarix.Controller
                 catch (Exception ex)
                 {
                     strError = "Setting socket options" + ex.Message;
-                    // The socket reference is dropped without Close.
+                    ClientSocket.Close();
                     ClientSocket = null;
                     return -1;
                 }
@@ -106,14 +106,15 @@ namespace Pelsarix.Controller
                     }
                     catch (Exception ex)
                     {
-                        // A new SocketException with no arguments takes the last OS socket error
-                        // code.
-                        SocketException se = new SocketException();
+                        // The caught exception's code tells an unfinished connect from a failure.
+                        SocketException se = ex as SocketException;
                         // Only code 10035 goes on to polling; any other code returns -1.
-                        if (se.ErrorCode != 10035)
+                        if (se == null || se.ErrorCode != 10035)
                         {
                             // The full exception text, stack trace included, is kept.
                             strError = ex.ToString();
+                            ClientSocket.Close();
+                            ClientSocket = null;
                             return -1;
                         }
                     }
@@ -150,16 +151,18 @@ namespace Pelsarix.Controller
                         ClientSocket = null;
                         return -1;
                     }
+
+                    // Blocking again on success, as the setup above meant.
+                    ClientSocket.Blocking = true;
                 }
                 catch (Exception ex)
                 {
                     strError = "Failed Attempting to Connect " + ex.Message;
-                    // The socket reference is dropped without Close.
+                    ClientSocket.Close();
                     ClientSocket = null;
                     return -1;
                 }
 
-                // The socket is left in non-blocking mode on success.
                 return 0; // success
             }
         }

@@ -16,16 +16,16 @@ namespace Pelsarix.Controller {
             out bool bIsString,
             out bool bIsPointer) {
 
-            // Every out value is set before the switch. An unknown object type leaves invalid,
-            // non-table, non-string outputs.
-            bValidData = false;
+            // Every out value is set before the switch. An unknown object type takes the default
+            // case, which leaves invalid, non-table, non-string outputs.
+            bValidData = true;
             eType = Item.eItemTypes.invalid;
             bIsTable = false;
             bIsString = false;
             string sPTR_Start = "PTR_";
-            // The prefix test is case-sensitive and compares at most four characters, so names
-            // shorter than "PTR_" are compared only over their own length.
-            bIsPointer = String.Compare(sPTR_Start, 0, sLongTagName, 0, Math.Min(sPTR_Start.Length, sLongTagName.Length)) == 0;
+            // The prefix test is case-sensitive and compares four characters, so names shorter
+            // than "PTR_" are never pointers.
+            bIsPointer = String.Compare(sPTR_Start, 0, sLongTagName, 0, sPTR_Start.Length) == 0;
             switch (i32ObjectType) {
 
                 case 8388608:
@@ -33,7 +33,7 @@ namespace Pelsarix.Controller {
                         eType = Item.eItemTypes.pinteger32;
                     }
                     else {
-                        eType = Item.eItemTypes.pinteger32;
+                        eType = Item.eItemTypes.integer32;
                     }
                     break;
                 case 8388609:
@@ -136,8 +136,8 @@ namespace Pelsarix.Controller {
                 if (i32TxObjsSequenceId > i32TxObjsMaximumSequenceId) {
                     i32TxObjsSequenceId = i32TxObjsMinimumSequenceId;
                 }
+                return i32TxObjsSequenceId;
             }
-            return i32TxObjsSequenceId;
         }
 
         #region utility functions to create 1d arrays

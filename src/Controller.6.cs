@@ -57,8 +57,9 @@ namespace Pelsarix.Controller
 				catch (Exception e) 
 				{
 					strError = "Setting socket options" + e.Message;
-					// The socket is dropped without Close, so any later call sees null and reports
+					// The socket is closed and dropped, so any later call sees null and reports
 					// that it is not connected.
+					ClientSocket.Close();
 					ClientSocket = null;
 					return -1;
 				}
@@ -78,9 +79,11 @@ namespace Pelsarix.Controller
 					catch (Exception e)
 					{
 						// did we just not wait?
-						if( (new System.Net.Sockets.SocketException()).ErrorCode != 10035)
+						if( (e as SocketException)?.ErrorCode != 10035)
 						{
 							strError = e.ToString();
+							ClientSocket.Close();
+							ClientSocket = null;
 							return -1;
 						}
 					}
@@ -113,10 +116,13 @@ namespace Pelsarix.Controller
 						ClientSocket = null;
 						return -1;
 					}
+
+					ClientSocket.Blocking = true; // back to blocking for the session
 				}
 				catch (Exception e)
 				{
 					strError = "Failed Attempting to Connect " + e.Message;
+					ClientSocket.Close();
 					ClientSocket = null;
 					return -1;
 				}
@@ -180,10 +186,11 @@ namespace Pelsarix.Controller
 			/// <returns>number of bytes received; -1 if error</returns>
             public int Receive(byte[] byary, int iOffset, int iMaxSize, int i32TimeoutMs)
 			{
-				// A socket that is not connected is dropped here, so the caller has to call Open
-				// again before using it.
+				// A socket that is not connected is closed and dropped here, so the caller has to
+				// call Open again before using it.
 				if (ClientSocket == null || ClientSocket.Connected == false)
 				{
+					ClientSocket?.Close();
 					ClientSocket = null;
 					strError = "TCP/IP Socket is not connected.";
 					return -1;
@@ -264,6 +271,7 @@ namespace Pelsarix.Controller
 			{
 				if (ClientSocket == null || ClientSocket.Connected == false)
 				{
+					ClientSocket?.Close();
 					ClientSocket = null;
 					strError = "TCP/IP socket is closed.";
 					return -1;
@@ -271,8 +279,8 @@ namespace Pelsarix.Controller
 
 				try
 				{
-					// The count of bytes sent is not checked, so 0 is returned whenever Send does
-					// not throw.
+					// Open leaves the socket blocking, so Send returns only when every byte is sent
+					// and 0 is returned whenever it does not throw.
 					ClientSocket.Send(byary,i32Offset,i32TxLength,
 						SocketFlags.None);
 				}
@@ -295,6 +303,7 @@ namespace Pelsarix.Controller
 					// just as Receive and Send do.
 					if (ClientSocket == null || ClientSocket.Connected == false)
 					{
+						ClientSocket?.Close();
 						ClientSocket = null;
 						strError = "TCP/IP socket is closed.";
 						return -1;

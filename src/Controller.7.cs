@@ -688,9 +688,9 @@ namespace Pelsarix.Controller
 			/// <returns>Success or failure of the operation</returns>
 			internal bool ValidateTag( ref String sTag )
 			{
-				// Null or empty tags are rejected. Surrounding whitespace is trimmed before the
-				// type prefix is added, so " Tank1 " and "Tank1" build the same tag.
-				if ( string.IsNullOrEmpty( sTag ) )
+				// Null, empty or blank tags are rejected. Surrounding whitespace is trimmed before
+				// the type prefix is added, so " Tank1 " and "Tank1" build the same tag.
+				if ( string.IsNullOrWhiteSpace( sTag ) )
 					return ( false );
 				sTag = sTag.Trim();
 				return ( true );

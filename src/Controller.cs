@@ -264,7 +264,7 @@ namespace Pelsarix.Controller
                         }
                         catch (Exception e)
                         {
-                            string s = e.Message;
+                            LogErrorInformation("ResponseTracking(); Updating property to " + value.ToString() + " failed: " + e.Message);
                         }
                     }
                 }
@@ -325,22 +325,23 @@ namespace Pelsarix.Controller
                             byaryResponse[0] = size[0];
                             byaryResponse[1] = size[1];
 
-                            if (u16explicitSize > 0)
+                            // A counted response can arrive in several segments, so the
+                            // receive repeats until all u16explicitSize bytes are in.
+                            bytesRead = 2;
+                            while (bytesRead > 0 && bytesRead < u16explicitSize + 2)
                             {
-                                bytesRead = Tcp.Receive(byaryResponse, 2, u16explicitSize, i32TimeoutMs);
-                                if (bytesRead > 0)
-                                {
-                                    bytesRead += 2;
-                                }
-                            }
-                            else
-                            {
-                                bytesRead = 2;
+                                int i32Received = Tcp.Receive(byaryResponse, bytesRead, u16explicitSize + 2 - bytesRead, i32TimeoutMs);
+                                bytesRead = (i32Received > 0) ? bytesRead + i32Received : i32Received;
                             }
 
                             break;
                         case eReceiveCountedMode.StripErrorSize:
                             bytesRead = Tcp.Receive(byaryResponse, 0, u16explicitSize, i32TimeoutMs);
+                            while (bytesRead > 0 && bytesRead < u16explicitSize)
+                            {
+                                int i32Received = Tcp.Receive(byaryResponse, bytesRead, u16explicitSize - bytesRead, i32TimeoutMs);
+                                bytesRead = (i32Received > 0) ? bytesRead + i32Received : i32Received;
+                            }
                             break;
                     }
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Net;
@@ -42,6 +43,7 @@ namespace Pelsarix.Controller.Tests
             using (Connected c = new Connected(sFirmware))
             {
                 Assert.Equal(FastDataAccessEnumerations.Version1, c.Controller.DataAccessMethod);
+                Assert.True(c.Controller.Tcp.ClientSocket.Blocking);
                 Assert.Equal(bCounted, c.Controller.bResponseTracking);
                 string sPart;
                 Assert.Equal(ErrorResponse.Success, c.Controller.ReadItem(Item.eItemTypes.partnumber, out sPart));
@@ -62,6 +64,14 @@ namespace Pelsarix.Controller.Tests
             using (Controller controller = new Controller())
             {
                 Assert.Equal(ErrorResponse.CommunicationFault, controller.OpenSession("127.0.0.1", i32Port, 200));
+            }
+            // After a session's connect, a port that cannot be fails at once, not after the timeout.
+            using (new Connected())
+            using (Controller controller = new Controller())
+            {
+                Stopwatch watch = Stopwatch.StartNew();
+                Assert.Equal(ErrorResponse.CommunicationFault, controller.OpenSession("127.0.0.1", 65536, 2000));
+                Assert.InRange(watch.ElapsedMilliseconds, 0, 1000);
             }
         }
 

@@ -111,6 +111,21 @@ namespace Pelsarix.Controller.Tests
         }
 
         [Fact]
+        public void ObjectEnumGivesAValidTypeForEachKnownObjectCode()
+        {
+            bool bValid, bTable, bString, bPointer;
+            Item.eItemTypes eType;
+            Controller controller = new Controller();
+            controller.GetObjectEnum("Counter", 8388608, 0, out bValid, out eType, out bTable, out bString, out bPointer);
+            Assert.True(bValid);
+            Assert.Equal(Item.eItemTypes.integer32, eType);
+            controller.GetObjectEnum("PTR_Counter", 8388608, 0, out bValid, out eType, out bTable, out bString, out bPointer);
+            Assert.Equal(Item.eItemTypes.pinteger32, eType);
+            controller.GetObjectEnum("Counter", 1, 0, out bValid, out eType, out bTable, out bString, out bPointer);
+            Assert.False(bValid);
+        }
+
+        [Fact]
         public void TagExtensionMarksEachKind()
         {
             Assert.Equal("^T", Item.AddTagExtension("T", Item.eItemTypes.integer32));
