@@ -319,30 +319,26 @@ namespace Pelsarix.Controller
                     Endian.ToValue(Endian.eByteOrdering.Reverse, Endian.eByteOrdering.Internal,
                                    size, ref indx, out u16explicitSize);
 
+                    int i32Expected = u16explicitSize;
                     switch (ReceiveMode)
                     {
                         case eReceiveCountedMode.StripSize:
                             byaryResponse[0] = size[0];
                             byaryResponse[1] = size[1];
-
-                            // A counted response can arrive in several segments, so the
-                            // receive repeats until all u16explicitSize bytes are in.
                             bytesRead = 2;
-                            while (bytesRead > 0 && bytesRead < u16explicitSize + 2)
-                            {
-                                int i32Received = Tcp.Receive(byaryResponse, bytesRead, u16explicitSize + 2 - bytesRead, i32TimeoutMs);
-                                bytesRead = (i32Received > 0) ? bytesRead + i32Received : i32Received;
-                            }
-
+                            i32Expected += 2;
                             break;
                         case eReceiveCountedMode.StripErrorSize:
                             bytesRead = Tcp.Receive(byaryResponse, 0, u16explicitSize, i32TimeoutMs);
-                            while (bytesRead > 0 && bytesRead < u16explicitSize)
-                            {
-                                int i32Received = Tcp.Receive(byaryResponse, bytesRead, u16explicitSize - bytesRead, i32TimeoutMs);
-                                bytesRead = (i32Received > 0) ? bytesRead + i32Received : i32Received;
-                            }
                             break;
+                    }
+
+                    // A counted response can arrive in several segments, so the receive repeats
+                    // until all u16explicitSize bytes are in.
+                    while (bytesRead > 0 && bytesRead < i32Expected)
+                    {
+                        int i32Received = Tcp.Receive(byaryResponse, bytesRead, i32Expected - bytesRead, i32TimeoutMs);
+                        bytesRead = (i32Received > 0) ? bytesRead + i32Received : i32Received;
                     }
                 }
                 else
