@@ -198,7 +198,7 @@ namespace Pelsarix.Controller {
                 }
                 // k reaches the array length only when nothing matched. The match is exact and
                 // case-sensitive, so a null part number never enables segmented transmits.
-                bFragmentedTranmissions = (k != this.sarySegmentedTransmitControllers.Length);
+                bFragmentedTransmissions = (k != this.sarySegmentedTransmitControllers.Length);
 
                 #endregion
                 #region Issue read of firmware version number "firmwareversion"

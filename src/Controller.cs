@@ -55,7 +55,7 @@ namespace Pelsarix.Controller
             "SNAP-PAC-S2", "SNAP-PAC-S2-W",
             "OPTOEMU-SNR-3V", "OPTOEMU-SNR-DR1", "OPTOEMU-SNR-DR2"
         };
-        internal bool bFragmentedTranmissions = true;
+        internal bool bFragmentedTransmissions = true;
         internal float f32IoFreshnessSeconds = 1.0f;
 
         internal string[] saryFastDataAccessCommands = new string[] { "TX.OBJS", "TX.TEMP.2" };
@@ -75,7 +75,7 @@ namespace Pelsarix.Controller
         #region Public Properties
         public bool FragmentedTransmissions
         {
-            get { return bFragmentedTranmissions; }
+            get { return bFragmentedTransmissions; }
         }
 
         public FastDataAccessEnumerations DataAccessMethod
@@ -111,7 +111,7 @@ namespace Pelsarix.Controller
             i32TxObjsSequenceId = i32TxObjsMinimumSequenceId;
 
             this.bTcpConnectionOpen = false;
-            this.bFragmentedTranmissions = true;
+            this.bFragmentedTransmissions = true;
             bHasHostCounted = false;
             bTcpConnectionOpen = false;
             f64FirmwareVersion = 0.0;
@@ -206,7 +206,7 @@ namespace Pelsarix.Controller
         }
 
 
-        #region Communication Timeout proporty
+        #region Communication Timeout property
         public int CommunicationTimeout
         {
             get { return this.i32TimeoutMs; }
@@ -278,7 +278,7 @@ namespace Pelsarix.Controller
                                      eReceiveCountedMode ReceiveMode)
         {
             // pointer to current byte in destination buffer
-            int i32c = i32BytesRequested;
+            int i32BytesLeft = i32BytesRequested;
             int i32index = 0;
             int bytesRead = 0;
 
@@ -286,20 +286,20 @@ namespace Pelsarix.Controller
 
             while (true)
             {
-                int i32 = i32ResponseLength - i32ResponseIndex;
-                if (i32c <= i32)
+                int i32Buffered = i32ResponseLength - i32ResponseIndex;
+                if (i32BytesLeft <= i32Buffered)
                 {
                     // internal buffer contains requested amount
-                    System.Array.Copy(byaryResponse, i32ResponseIndex, Buffer, i32index, i32c);
+                    System.Array.Copy(byaryResponse, i32ResponseIndex, Buffer, i32index, i32BytesLeft);
                     // reset pointer to next byte in source buffer
-                    this.i32ResponseIndex += i32c;
+                    this.i32ResponseIndex += i32BytesLeft;
                     return true;
                 }
-                System.Array.Copy(byaryResponse, i32ResponseIndex, Buffer, i32index, i32);
+                System.Array.Copy(byaryResponse, i32ResponseIndex, Buffer, i32index, i32Buffered);
                 // remainder of the requested bytes
-                i32c -= i32;
+                i32BytesLeft -= i32Buffered;
                 // increment top pointer to next byte in destination buffer
-                i32index += i32;
+                i32index += i32Buffered;
 
                 if (bResponseTracking)
                 {
@@ -362,7 +362,7 @@ namespace Pelsarix.Controller
                                             eReceiveCountedMode ReceiveMode)
         {
             // pointer to current byte in destination buffer
-            int i32c = i32BytesRequested;
+            int i32BytesLeft = i32BytesRequested;
             int bytesRead;
             int i32StartIndex = 0;
             byaryBuffer = new byte[i32BytesRequested];
@@ -372,17 +372,17 @@ namespace Pelsarix.Controller
             {
                 if (RemainingResponseBytes > 0)
                     {
-                        int i32 = System.Math.Min(RemainingResponseBytes, i32c);
+                        int i32CopyLength = System.Math.Min(RemainingResponseBytes, i32BytesLeft);
 
-                        System.Array.Copy(byaryResponse, i32ResponseIndex, byaryBuffer, i32StartIndex, i32);
+                        System.Array.Copy(byaryResponse, i32ResponseIndex, byaryBuffer, i32StartIndex, i32CopyLength);
                         // increment top pointer to next byte in destination buffer
-                        i32StartIndex += i32;
+                        i32StartIndex += i32CopyLength;
                         // reset pointer to next byte in source buffer
-                        i32ResponseIndex += i32;
-                        i32c -= i32;
+                        i32ResponseIndex += i32CopyLength;
+                        i32BytesLeft -= i32CopyLength;
                 }
 
-                if (i32c == 0)
+                if (i32BytesLeft == 0)
                 {
                     return true;
                 }
@@ -412,7 +412,7 @@ namespace Pelsarix.Controller
 					Endian.ToValue(Endian.eByteOrdering.Reverse, Endian.eByteOrdering.Internal,
 								    size, ref indx, out u16explicitSize);
 
-                    int bytesRedaimimg = u16explicitSize;
+                    int bytesRemaining = u16explicitSize;
                     indx = 2;
 
                     switch (ReceiveMode)
@@ -420,13 +420,13 @@ namespace Pelsarix.Controller
                         case eReceiveCountedMode.StripSize:
                             byaryResponse[0] = size[0];
                             byaryResponse[1] = size[1];
-							bytesRedaimimg = u16explicitSize;
+							bytesRemaining = u16explicitSize;
 							indx = 2;
 							i32ResponseIndex = 0;
 							i32ResponseLength = 2;
 							break;
 						case eReceiveCountedMode.StripErrorSize:
-							bytesRedaimimg = u16explicitSize;
+							bytesRemaining = u16explicitSize;
 							indx = 0;
 							i32ResponseIndex = 0;
 							i32ResponseLength = 0;
@@ -434,12 +434,12 @@ namespace Pelsarix.Controller
                             // Reset where we want to get the data: if we dont strip the size we should get our response in index 2 not 0
                     }
 
-                    while (bytesRedaimimg > 0)
+                    while (bytesRemaining > 0)
 					{
-						bytesRead = Tcp.Receive(byaryResponse, indx, bytesRedaimimg, i32TimeoutMs);
+						bytesRead = Tcp.Receive(byaryResponse, indx, bytesRemaining, i32TimeoutMs);
                         if (bytesRead > 0)
 						{
-							bytesRedaimimg -= bytesRead;
+							bytesRemaining -= bytesRead;
 							indx += bytesRead;
 							i32ResponseLength += bytesRead;
 						}
@@ -914,25 +914,25 @@ namespace Pelsarix.Controller
         #region Transmit
         internal void TransmitCommand()
         {
-            int i32a = i32CommandLength;
-            int i32p = 0;
-            int i32q = 0;
+            int i32Remaining = i32CommandLength;
+            int i32Offset = 0;
+            int i32SegmentLength = 0;
 
             i32ResponseIndex = 0;
             i32ResponseLength = 0;
 
             System.Array.Clear(byaryResponse, 0, byaryResponse.Length);
 
-            if (bFragmentedTranmissions)
+            if (bFragmentedTransmissions)
             {
-                while (i32a > 0)
+                while (i32Remaining > 0)
                 {
-                    i32q = System.Math.Min(i32cTransmitLimit, i32a);
+                    i32SegmentLength = System.Math.Min(i32cTransmitLimit, i32Remaining);
 
-                    Tcp.Send(byaryCommand, i32p, i32q);
+                    Tcp.Send(byaryCommand, i32Offset, i32SegmentLength);
 
-                    i32a -= i32q;
-                    i32p += i32q;
+                    i32Remaining -= i32SegmentLength;
+                    i32Offset += i32SegmentLength;
                 }
             }
             else
