@@ -88,10 +88,10 @@ namespace Pelsarix.Controller
 						}
 					}
 					
-					// The loop count is the timeout divided by i32TxObjsMinimumSequenceId, while
-					// each pass sleeps 25 ms. The real wait only matches i32TimeoutMs when that
-					// divisor is 25; with 25, a 1000 ms timeout gives 40 passes.
-					int i32Count = i32TimeoutMs / i32TxObjsMinimumSequenceId;
+					// The loop count is the timeout divided by 10, while each pass sleeps 25 ms,
+					// so the wait can run to two and a half times i32TimeoutMs; a 1000 ms timeout
+					// gives 100 passes.
+					int i32Count = i32TimeoutMs / 10;
 
 					for (; i32Count > 0; i32Count--)
 					{
@@ -337,8 +337,8 @@ namespace Pelsarix.Controller
 			/// <param name="bDisposing">Flag to dispose all objects.</param>
 			protected virtual void Dispose(bool bDisposing)
 			{
-				// The flag makes repeated Dispose calls harmless. The socket is released only on
-				// the explicit path, because no finalizer is declared.
+				// The flag makes repeated Dispose calls harmless. The socket is released here only
+				// on the explicit path; the finalizer closes it itself.
 				if (!bDisposed)
 				{
 					if (bDisposing)

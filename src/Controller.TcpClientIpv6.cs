@@ -121,7 +121,7 @@ namespace Pelsarix.Controller
 
                     // if not connected and not dead divide the connect time into segments
                     // and look for a connect during that window
-                    int i32TimeOutTried = i32TimeoutMs / i32TxObjsMinimumSequenceId;
+                    int i32TimeOutTried = i32TimeoutMs / 10;
 
                     // Each pass sleeps 25 ms and then polls, so the attempt count, not a clock,
                     // bounds the wait.
