@@ -34,8 +34,6 @@ namespace Pelsarix.Controller
             byte[] aryCommandHeader = null;
             byte[] aryResponseHeaderReceived = null;
 
-            ByteBucket cloudoutBucket = new ByteBucket(256);
-
             lock (objLock)
             {
                 if (bTcpConnectionOpen == false)
@@ -173,13 +171,13 @@ namespace Pelsarix.Controller
                                         // example, three attributes are sent as four bytes. Each
                                         // attribute value is truncated to a byte.
                                         strCommand = " " + aryItems[i32ItemIndex].GetTag() + " ";
-                                        byte[] aryi32 = new byte[aryItems[i32ItemIndex].earyAnalogAttributes.Length + 1];
+                                        byte[] byaryAttributes = new byte[aryItems[i32ItemIndex].earyAnalogAttributes.Length + 1];
                                         for (int j = 0; j < aryItems[i32ItemIndex].earyAnalogAttributes.Length; j++ )
                                         {
-                                            aryi32[j] = (byte)(int)aryItems[i32ItemIndex].earyAnalogAttributes[j];
+                                            byaryAttributes[j] = (byte)(int)aryItems[i32ItemIndex].earyAnalogAttributes[j];
                                         }
-                                        aryi32[aryItems[i32ItemIndex].earyAnalogAttributes.Length] = (byte)0;
-                                        bBuildReadCommandSuccess = AppendStringThenBytesToCommand(strCommand, aryi32, 0,aryItems[i32ItemIndex].earyAnalogAttributes.Length + 1);
+                                        byaryAttributes[aryItems[i32ItemIndex].earyAnalogAttributes.Length] = (byte)0;
+                                        bBuildReadCommandSuccess = AppendStringThenBytesToCommand(strCommand, byaryAttributes, 0,aryItems[i32ItemIndex].earyAnalogAttributes.Length + 1);
                                         break;
 
                                     // An access version other than Version1 or Version2 leaves
@@ -205,13 +203,13 @@ namespace Pelsarix.Controller
                                         // Same layout as analog points: one byte per discrete
                                         // attribute, then a zero terminator.
                                         strCommand = " " + aryItems[i32ItemIndex].GetTag() + " ";
-                                        byte[] aryi32 = new byte[aryItems[i32ItemIndex].earyDiscreteAttributes.Length + 1];
+                                        byte[] byaryAttributes = new byte[aryItems[i32ItemIndex].earyDiscreteAttributes.Length + 1];
                                         for (int j = 0; j < aryItems[i32ItemIndex].earyDiscreteAttributes.Length; j++)
                                         {
-                                            aryi32[j] = (byte)(int)aryItems[i32ItemIndex].earyDiscreteAttributes[j];
+                                            byaryAttributes[j] = (byte)(int)aryItems[i32ItemIndex].earyDiscreteAttributes[j];
                                         }
-                                        aryi32[aryItems[i32ItemIndex].earyDiscreteAttributes.Length] = (byte)0;
-                                        bBuildReadCommandSuccess = AppendStringThenBytesToCommand(strCommand, aryi32, 0, aryItems[i32ItemIndex].earyDiscreteAttributes.Length + 1);
+                                        byaryAttributes[aryItems[i32ItemIndex].earyDiscreteAttributes.Length] = (byte)0;
+                                        bBuildReadCommandSuccess = AppendStringThenBytesToCommand(strCommand, byaryAttributes, 0, aryItems[i32ItemIndex].earyDiscreteAttributes.Length + 1);
                                         break;
 
                                     default:
@@ -307,10 +305,10 @@ namespace Pelsarix.Controller
                     //
                     for (i = 0; i < i32ThisGroupItemCount; i++)
                     {
-                        int i32ResponseLength;
+                        int i32ObjectSize;
 
                         // Get the object size
-                        if (!GetValue(out i32ResponseLength, eReceiveCountedMode.StripErrorSize))
+                        if (!GetValue(out i32ObjectSize, eReceiveCountedMode.StripErrorSize))
                         {
                             LogErrorInformation("Communication timeout or socket error waiting for object size data, item " + 
                                                 aryItems[i32StartingIndex + i].sTag + ";" + aryItems[i32StartingIndex + i].eType.ToString());
@@ -360,9 +358,9 @@ namespace Pelsarix.Controller
                                 // For scalar and point items, -28 and -69 carry no payload. The
                                 // code is stored in the item's flags and parsing moves to the next
                                 // item, keeping the stream aligned.
-                                if (i32ResponseLength == -28 || i32ResponseLength == -69)
+                                if (i32ObjectSize == -28 || i32ObjectSize == -69)
                                 {
-                                    aryItems[i32StartingIndex + i].SetFlags(false, i32ResponseLength);
+                                    aryItems[i32StartingIndex + i].SetFlags(false, i32ObjectSize);
                                     // Bad object, so no data to process, goto next object, skip the switch
                                     continue;
                                 }
@@ -384,16 +382,16 @@ namespace Pelsarix.Controller
                                 // followed by two more 32-bit words that must be read and
                                 // discarded, while -12 has none. Skipping them would shift every
                                 // later field.
-                                if ((i32ResponseLength == -12) || (i32ResponseLength == -28) || (i32ResponseLength == -69))
+                                if ((i32ObjectSize == -12) || (i32ObjectSize == -28) || (i32ObjectSize == -69))
                                 {
                                     int i32Dummy;
 
-                                    aryItems[i32StartingIndex + i].SetFlags(false, i32ResponseLength);
+                                    aryItems[i32StartingIndex + i].SetFlags(false, i32ObjectSize);
 
                                     //
                                     // Read last 8 bytes
                                     //
-                                    if ((i32ResponseLength == -28) || (i32ResponseLength == -69))
+                                    if ((i32ObjectSize == -28) || (i32ObjectSize == -69))
                                     {
                                         if (!GetValue(out i32Dummy, eReceiveCountedMode.StripErrorSize) ||
                                             !GetValue(out i32Dummy, eReceiveCountedMode.StripErrorSize))
@@ -435,7 +433,7 @@ namespace Pelsarix.Controller
                                     // Each fixed-size type must report exactly its wire size. Any
                                     // other size means the reply layout is unknown, so the whole
                                     // call fails instead of guessing how many bytes to skip.
-                                    if (i32ResponseLength == 4)
+                                    if (i32ObjectSize == 4)
                                     {
                                         if (!GetValue(out i32Value, eReceiveCountedMode.StripErrorSize))
                                         {
@@ -453,7 +451,7 @@ namespace Pelsarix.Controller
                                     {
                                         LogErrorInformation("Response size mismatch type expected " +
                                             aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                            i32ResponseLength.ToString());
+                                            i32ObjectSize.ToString());
                                         return ErrorResponse.CommunicationFault;
                                     }
 
@@ -466,7 +464,7 @@ namespace Pelsarix.Controller
                                     Int64 i64Value;
 
                                     // 64-bit values must report 8 bytes.
-                                    if (i32ResponseLength == 8)
+                                    if (i32ObjectSize == 8)
                                     {
                                         //
                                         // Read last 8 bytes
@@ -487,7 +485,7 @@ namespace Pelsarix.Controller
                                     {
                                         LogErrorInformation("Response size mismatch type expected " +
                                             aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                            i32ResponseLength.ToString());
+                                            i32ObjectSize.ToString());
                                         return ErrorResponse.CommunicationFault;
                                     }
 
@@ -504,7 +502,7 @@ namespace Pelsarix.Controller
                                     float f32Value;
 
                                     // Floats and timers are all sent as 4-byte floats.
-                                    if (i32ResponseLength == 4)
+                                    if (i32ObjectSize == 4)
                                     {
                                         if (!GetValue(out f32Value, eReceiveCountedMode.StripErrorSize))
                                         {
@@ -522,7 +520,7 @@ namespace Pelsarix.Controller
                                     {
                                         LogErrorInformation("Response size mismatch type expected " +
                                             aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                            i32ResponseLength.ToString());
+                                            i32ObjectSize.ToString());
                                         return ErrorResponse.CommunicationFault;
                                     }
 
@@ -537,7 +535,7 @@ namespace Pelsarix.Controller
                                         // A Version2 analog reply is one 4-byte float per
                                         // requested attribute. For example, three attributes need
                                         // a size of 12.
-                                        if (i32ResponseLength == 4 * aryItems[i32StartingIndex + i].earyAnalogAttributes.Length)
+                                        if (i32ObjectSize == 4 * aryItems[i32StartingIndex + i].earyAnalogAttributes.Length)
                                         {
                                             float[] aryf32Values = new float[aryItems[i32StartingIndex + i].earyAnalogAttributes.Length];
                                             for (int j = 0; j < aryf32Values.Length; j++)
@@ -562,7 +560,7 @@ namespace Pelsarix.Controller
                                         {
                                             LogErrorInformation("Response size mismatch type expected " +
                                                 aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                                i32ResponseLength.ToString());
+                                                i32ObjectSize.ToString());
                                             return ErrorResponse.CommunicationFault;
                                         }
                                         break;
@@ -570,10 +568,10 @@ namespace Pelsarix.Controller
                                     case FastDataAccessEnumerations.Version1:
                                         // A Version1 point reply is a fixed 31-byte structure,
                                         // read whole by the point reader.
-                                        if (i32ResponseLength == 31)
+                                        if (i32ObjectSize == DataPointInformation.ThisObjectSize)
                                         {
-                                            DataPointInformation aryPoint;
-                                            if (!GetValue(out aryPoint))
+                                            DataPointInformation point;
+                                            if (!GetValue(out point))
                                             {
                                                 LogErrorInformation("Communication timeout or socket error while retrieving object data, item " +
                                                     aryItems[i32StartingIndex + i].sTag + ";" + aryItems[i32StartingIndex + i].eType.ToString());
@@ -582,14 +580,14 @@ namespace Pelsarix.Controller
 
                                             aryItems[i32StartingIndex + i].aryVariantReadWriteData = new Item.VariantData[1];
                                             aryItems[i32StartingIndex + i].aryVariantReadWriteData[0] = new Item.VariantData();
-                                            aryItems[i32StartingIndex + i].aryVariantReadWriteData[0].apoint = aryPoint;
+                                            aryItems[i32StartingIndex + i].aryVariantReadWriteData[0].apoint = point;
                                             aryItems[i32StartingIndex + i].bSuccess = true;
                                         }
                                         else
                                         {
                                             LogErrorInformation("Response size mismatch type expected " +
                                                 aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                                i32ResponseLength.ToString());
+                                                i32ObjectSize.ToString());
                                             return ErrorResponse.CommunicationFault;
                                         }
                                         break;
@@ -606,7 +604,7 @@ namespace Pelsarix.Controller
                                     case FastDataAccessEnumerations.Version2:
                                         // A Version2 discrete reply is one 4-byte integer per
                                         // requested attribute.
-                                        if (i32ResponseLength == 4 * aryItems[i32StartingIndex + i].earyDiscreteAttributes.Length)
+                                        if (i32ObjectSize == 4 * aryItems[i32StartingIndex + i].earyDiscreteAttributes.Length)
                                         {
                                             int[] ary32Values = new int[aryItems[i32StartingIndex + i].earyDiscreteAttributes.Length];
                                             for (int j = 0; j < ary32Values.Length; j++)
@@ -636,17 +634,17 @@ namespace Pelsarix.Controller
                                         {
                                             LogErrorInformation("Response size mismatch type expected " +
                                                 aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                                i32ResponseLength.ToString());
+                                                i32ObjectSize.ToString());
                                             return ErrorResponse.CommunicationFault;
                                         }
  
                                         break;
 
                                     case FastDataAccessEnumerations.Version1:
-                                        if (i32ResponseLength == 31)
+                                        if (i32ObjectSize == DataPointInformation.ThisObjectSize)
                                         {
-                                            DataPointInformation aryPoint;
-                                            if (!GetValue(out aryPoint))
+                                            DataPointInformation point;
+                                            if (!GetValue(out point))
                                             {
                                                 LogErrorInformation("Communication timeout or socket error while retrieving object data, item " +
                                                     aryItems[i32StartingIndex + i].sTag + ";" + aryItems[i32StartingIndex + i].eType.ToString());
@@ -655,14 +653,14 @@ namespace Pelsarix.Controller
 
                                             aryItems[i32StartingIndex + i].aryVariantReadWriteData = new Item.VariantData[1];
                                             aryItems[i32StartingIndex + i].aryVariantReadWriteData[0] = new Item.VariantData();
-                                            aryItems[i32StartingIndex + i].aryVariantReadWriteData[0].dpoint = aryPoint;
+                                            aryItems[i32StartingIndex + i].aryVariantReadWriteData[0].dpoint = point;
                                             aryItems[i32StartingIndex + i].bSuccess = true;
                                         }
                                         else
                                         {
                                             LogErrorInformation("Response size mismatch type expected " +
                                                 aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                                i32ResponseLength.ToString());
+                                                i32ObjectSize.ToString());
                                             return ErrorResponse.CommunicationFault;
                                         }
                                         break;
@@ -678,13 +676,13 @@ namespace Pelsarix.Controller
                             case Item.eItemTypes.pid:
                             case Item.eItemTypes.ppid:
                                 {
-                                    PacPid aryPid;
+                                    PacPid pid;
 
                                     // The expected size comes from the pid type's own size
                                     // constant, so the check tracks that structure.
-                                    if (i32ResponseLength == PacPid.ThisObjectSize)
+                                    if (i32ObjectSize == PacPid.ThisObjectSize)
                                     {
-                                        if (!GetValue(out aryPid))
+                                        if (!GetValue(out pid))
                                         {
                                             LogErrorInformation("Communication timeout or socket error while retrieving object data, item " +
                                                 aryItems[i32StartingIndex + i].sTag + ";" + aryItems[i32StartingIndex + i].eType.ToString());
@@ -693,14 +691,14 @@ namespace Pelsarix.Controller
 
                                         aryItems[i32StartingIndex + i].aryVariantReadWriteData = new Item.VariantData[1];
                                         aryItems[i32StartingIndex + i].aryVariantReadWriteData[0] = new Item.VariantData();
-                                        aryItems[i32StartingIndex + i].aryVariantReadWriteData[0].pid = aryPid;
+                                        aryItems[i32StartingIndex + i].aryVariantReadWriteData[0].pid = pid;
                                         aryItems[i32StartingIndex + i].bSuccess = true;
                                     }
                                     else
                                     {
                                         LogErrorInformation("Response size mismatch type expected " +
                                             aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                            i32ResponseLength.ToString());
+                                            i32ObjectSize.ToString());
                                         return ErrorResponse.CommunicationFault;
                                     }
 
@@ -710,12 +708,12 @@ namespace Pelsarix.Controller
                             case Item.eItemTypes.pstringvariable:
                                 // Strings are limited to 1024 bytes. A negative size other than
                                 // the handled error codes is not caught by this test.
-                                if (i32ResponseLength <= 1024)
+                                if (i32ObjectSize <= 1024)
                                 {
                                     byte[] aryBuffer = null;
                                     string strString;
 
-                                    if (!GetValue(out aryBuffer, i32ResponseLength, eReceiveCountedMode.StripErrorSize))
+                                    if (!GetValue(out aryBuffer, i32ObjectSize, eReceiveCountedMode.StripErrorSize))
                                     {
                                         LogErrorInformation("Communication timeout or socket error while retrieving object data, item " +
                                             aryItems[i32StartingIndex + i].sTag + ";" + aryItems[i32StartingIndex + i].eType.ToString());
@@ -734,7 +732,7 @@ namespace Pelsarix.Controller
                                 {
                                     LogErrorInformation("Response size mismatch type expected " +
                                         aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                        i32ResponseLength.ToString());
+                                        i32ObjectSize.ToString());
                                     return ErrorResponse.CommunicationFault;
                                 }
 
@@ -745,7 +743,7 @@ namespace Pelsarix.Controller
                                 // The expected size is the requested element count times 4. For
                                 // example, 10 elements give 40. A short table reply is treated as
                                 // a protocol error, not a partial result.
-                                if (i32ResponseLength == 4 * aryItems[i32StartingIndex + i].GetNumberofElements())
+                                if (i32ObjectSize == 4 * aryItems[i32StartingIndex + i].GetNumberofElements())
                                 {
                                     int[] ary32Values = new int[aryItems[i32StartingIndex + i].GetNumberofElements()];
                                     for (int j = 0; j < ary32Values.Length; j++)
@@ -770,7 +768,7 @@ namespace Pelsarix.Controller
                                 {
                                     LogErrorInformation("Response size mismatch type expected " +
                                         aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                        i32ResponseLength.ToString());
+                                        i32ObjectSize.ToString());
                                     return ErrorResponse.CommunicationFault;
                                 }
 
@@ -779,7 +777,7 @@ namespace Pelsarix.Controller
                             case Item.eItemTypes.integer64table:
                             case Item.eItemTypes.pinteger64table:
                                 // Each element is 8 bytes, so 10 elements give 80.
-                                if (i32ResponseLength == 8 * aryItems[i32StartingIndex + i].GetNumberofElements())
+                                if (i32ObjectSize == 8 * aryItems[i32StartingIndex + i].GetNumberofElements())
                                 {
                                     Int64[] ary64Values = new Int64[aryItems[i32StartingIndex + i].GetNumberofElements()];
                                     for (int j = 0; j < ary64Values.Length; j++)
@@ -804,7 +802,7 @@ namespace Pelsarix.Controller
                                 {
                                     LogErrorInformation("Response size mismatch type expected " + 
                                         aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                        i32ResponseLength.ToString());
+                                        i32ObjectSize.ToString());
                                     return ErrorResponse.CommunicationFault;
                                 }
 
@@ -812,7 +810,7 @@ namespace Pelsarix.Controller
 
                             case Item.eItemTypes.float32table:
                             case Item.eItemTypes.pfloat32table:
-                                if (i32ResponseLength == 4 * aryItems[i32StartingIndex + i].GetNumberofElements())
+                                if (i32ObjectSize == 4 * aryItems[i32StartingIndex + i].GetNumberofElements())
                                 {
                                     float[] aryf32Values = new float[aryItems[i32StartingIndex + i].GetNumberofElements()];
                                     for (int j = 0; j < aryf32Values.Length; j++)
@@ -837,7 +835,7 @@ namespace Pelsarix.Controller
                                 {
                                     LogErrorInformation("Response size mismatch type expected " +
                                         aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                        i32ResponseLength.ToString());
+                                        i32ObjectSize.ToString());
                                     return ErrorResponse.CommunicationFault;
                                 }
 
@@ -855,7 +853,7 @@ namespace Pelsarix.Controller
                                 {
                                     if (!bFirst)
                                     {
-                                        if (!GetValue(out i32ResponseLength, eReceiveCountedMode.StripErrorSize))
+                                        if (!GetValue(out i32ObjectSize, eReceiveCountedMode.StripErrorSize))
                                         {
                                             LogErrorInformation("Communication timeout or socket error while retrieving object data size, item " +
                                                 aryItems[i32StartingIndex + i].sTag + ";" + aryItems[i32StartingIndex + i].eType.ToString());
@@ -868,12 +866,12 @@ namespace Pelsarix.Controller
 
                                     // Each string must be 0 to 1024 bytes. An empty string is
                                     // allowed, and any negative size aborts the call.
-                                    if (i32ResponseLength >= 0 && i32ResponseLength <= 1024)
+                                    if (i32ObjectSize >= 0 && i32ObjectSize <= 1024)
                                     {
                                         byte[] aryBuffer = null;
                                         string strString;
 
-                                        if (!GetValue(out aryBuffer, i32ResponseLength, eReceiveCountedMode.StripErrorSize))
+                                        if (!GetValue(out aryBuffer, i32ObjectSize, eReceiveCountedMode.StripErrorSize))
                                         {
                                             LogErrorInformation("Communication timeout or socket error while retrieving data, item " +
                                                 aryItems[i32StartingIndex + i].sTag + ";" + aryItems[i32StartingIndex + i].eType.ToString());
@@ -888,7 +886,7 @@ namespace Pelsarix.Controller
                                     {
                                         LogErrorInformation("Response size mismatch type expected " +
                                             aryItems[i32StartingIndex + i].GetItemType().ToString() + " size reported is " +
-                                            i32ResponseLength.ToString());
+                                            i32ObjectSize.ToString());
                                         return ErrorResponse.CommunicationFault;
                                     }
 
@@ -980,7 +978,7 @@ namespace Pelsarix.Controller
 
                 // Any non-zero result from the inner read, including argument or item faults, is
                 // reported as CommunicationFault.
-                if (ReadSingleItems(aryItems, 0, 1) != 0)
+                if (ReadSingleItems(aryItems, 0, 1) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
@@ -1055,7 +1053,7 @@ namespace Pelsarix.Controller
 
                 // As in ReadItemPuc, every non-zero inner result is folded into
                 // CommunicationFault.
-                if (ReadSingleItems(aryItems, 0, 1) != 0)
+                if (ReadSingleItems(aryItems, 0, 1) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
@@ -1095,7 +1093,7 @@ namespace Pelsarix.Controller
                 aryItems[0].objVariantArgument = new Item.VariantData();
                 aryItems[0].objVariantArgument.i32 = i32Entries;
 
-                if (ReadSingleItems(aryItems, 0, 1) != 0)
+                if (ReadSingleItems(aryItems, 0, 1) != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
