@@ -53,17 +53,17 @@ namespace Pelsarix.Controller
                     default:
                         return ErrorResponse.ArgumentFault;
                 }
-                Item[] c = NewItemList(1);
-                c[0].SetRead(eType);
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(eType);
                 // A failed exchange is reported as CommunicationFault whatever the inner code was.
                 // This includes an item type that ReadSingleItems rejects.
-                ErrorResponse e = ReadSingleItems(c, 0, 1);
-                if (e != ErrorResponse.Success) return ErrorResponse.CommunicationFault;
+                ErrorResponse error = ReadSingleItems(aryItems, 0, 1);
+                if (error != ErrorResponse.Success) return ErrorResponse.CommunicationFault;
                 // The exchange can succeed while this one item fails, for example when the
                 // controller does not support the clock read. That case is reported as ItemFault.
-                if (c[0].bSuccess)
+                if (aryItems[0].bSuccess)
                 {
-                    c[0].GetData(out sValue);
+                    aryItems[0].GetData(out sValue);
                     return ErrorResponse.Success;
                 }
                 else
@@ -81,15 +81,15 @@ namespace Pelsarix.Controller
             lock (objLock)
             {
                 i32Variable = 0;
-                Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pinteger32 : Item.eItemTypes.integer32);
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pinteger32 : Item.eItemTypes.integer32);
                 // Unlike ReadItem, a transport error from the group read is passed back to the
                 // caller unchanged.
-                ErrorResponse e = ReadGroupItems(c, 0, c.Length);
-                if (e != ErrorResponse.Success) return e;
-                if (c[0].bSuccess)
+                ErrorResponse error = ReadGroupItems(aryItems, 0, aryItems.Length);
+                if (error != ErrorResponse.Success) return error;
+                if (aryItems[0].bSuccess)
                 {
-                    c[0].GetData(out i32Variable);
+                    aryItems[0].GetData(out i32Variable);
                     return ErrorResponse.Success;
                 }
                 else
@@ -103,13 +103,13 @@ namespace Pelsarix.Controller
             lock (objLock)
             {
                 i64Variable = 0;
-                Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pinteger64 : Item.eItemTypes.integer64);
-                ErrorResponse e = ReadGroupItems(c, 0, c.Length);
-                if (e != ErrorResponse.Success) return e;
-                if (c[0].bSuccess)
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pinteger64 : Item.eItemTypes.integer64);
+                ErrorResponse error = ReadGroupItems(aryItems, 0, aryItems.Length);
+                if (error != ErrorResponse.Success) return error;
+                if (aryItems[0].bSuccess)
                 {
-                    c[0].GetData(out i64Variable);
+                    aryItems[0].GetData(out i64Variable);
                     return ErrorResponse.Success;
                 }
                 else
@@ -123,13 +123,13 @@ namespace Pelsarix.Controller
             lock (objLock)
             {
                 f32Variable = 0;
-                Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pfloat32 : Item.eItemTypes.float32);
-                ErrorResponse e = ReadGroupItems(c, 0, c.Length);
-                if (e != ErrorResponse.Success) return e;
-                if (c[0].bSuccess)
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pfloat32 : Item.eItemTypes.float32);
+                ErrorResponse error = ReadGroupItems(aryItems, 0, aryItems.Length);
+                if (error != ErrorResponse.Success) return error;
+                if (aryItems[0].bSuccess)
                 {
-                    c[0].GetData(out f32Variable);
+                    aryItems[0].GetData(out f32Variable);
                     return ErrorResponse.Success;
                 }
                 else
@@ -146,13 +146,13 @@ namespace Pelsarix.Controller
             lock (objLock)
             {
                 f32Variable = 0;
-                Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.puptimer : Item.eItemTypes.uptimer);
-                ErrorResponse e = ReadGroupItems(c, 0, c.Length);
-                if (e != ErrorResponse.Success) return e;
-                if (c[0].bSuccess)
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.puptimer : Item.eItemTypes.uptimer);
+                ErrorResponse error = ReadGroupItems(aryItems, 0, aryItems.Length);
+                if (error != ErrorResponse.Success) return error;
+                if (aryItems[0].bSuccess)
                 {
-                    c[0].GetData(out f32Variable);
+                    aryItems[0].GetData(out f32Variable);
                     return ErrorResponse.Success;
                 }
                 else
@@ -166,13 +166,13 @@ namespace Pelsarix.Controller
             lock (objLock)
             {
                 f32Variable = 0;
-                Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pdowntimer : Item.eItemTypes.downtimer);
-                ErrorResponse e = ReadGroupItems(c, 0, c.Length);
-                if (e != ErrorResponse.Success) return e;
-                if (c[0].bSuccess)
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pdowntimer : Item.eItemTypes.downtimer);
+                ErrorResponse error = ReadGroupItems(aryItems, 0, aryItems.Length);
+                if (error != ErrorResponse.Success) return error;
+                if (aryItems[0].bSuccess)
                 {
-                    c[0].GetData(out f32Variable);
+                    aryItems[0].GetData(out f32Variable);
                     return ErrorResponse.Success;
                 }
                 else
@@ -189,13 +189,13 @@ namespace Pelsarix.Controller
             lock (objLock)
             {
                 sVariable = "";
-                Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pstringvariable : Item.eItemTypes.stringvariable);
-                ErrorResponse e = ReadGroupItems(c, 0, c.Length);
-                if (e != ErrorResponse.Success) return e;
-                if (c[0].bSuccess)
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pstringvariable : Item.eItemTypes.stringvariable);
+                ErrorResponse error = ReadGroupItems(aryItems, 0, aryItems.Length);
+                if (error != ErrorResponse.Success) return error;
+                if (aryItems[0].bSuccess)
                 {
-                    c[0].GetData(out sVariable);
+                    aryItems[0].GetData(out sVariable);
                     return ErrorResponse.Success;
                 }
                 else
@@ -213,15 +213,15 @@ namespace Pelsarix.Controller
             lock (objLock)
             {
                 i32aryTable = null;
-                Item[] c = NewItemList(1);
-                c[0].SetRead(sTag,
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(sTag,
                     bTagIsPointer ? Item.eItemTypes.pinteger32table : Item.eItemTypes.integer32table,
                     i32StartIndex, i32Quantity);
-                ErrorResponse e = ReadGroupItems(c, 0, c.Length);
-                if (e != ErrorResponse.Success) return e;
-                if (c[0].bSuccess)
+                ErrorResponse error = ReadGroupItems(aryItems, 0, aryItems.Length);
+                if (error != ErrorResponse.Success) return error;
+                if (aryItems[0].bSuccess)
                 {
-                    c[0].GetData(out i32aryTable);
+                    aryItems[0].GetData(out i32aryTable);
                     return ErrorResponse.Success;
                 }
                 else
@@ -235,15 +235,15 @@ namespace Pelsarix.Controller
             lock (objLock)
             {
                 i64aryTable = null;
-                Item[] c = NewItemList(1);
-                c[0].SetRead(sTag,
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(sTag,
                     bTagIsPointer ? Item.eItemTypes.pinteger64table : Item.eItemTypes.integer64table,
                     i32StartIndex, i32Quantity);
-                ErrorResponse e = ReadGroupItems(c, 0, c.Length);
-                if (e != ErrorResponse.Success) return e;
-                if (c[0].bSuccess)
+                ErrorResponse error = ReadGroupItems(aryItems, 0, aryItems.Length);
+                if (error != ErrorResponse.Success) return error;
+                if (aryItems[0].bSuccess)
                 {
-                    c[0].GetData(out i64aryTable);
+                    aryItems[0].GetData(out i64aryTable);
                     return ErrorResponse.Success;
                 }
                 else
@@ -257,15 +257,15 @@ namespace Pelsarix.Controller
             lock (objLock)
             {
                 f32aryTable = null;
-                Item[] c = NewItemList(1);
-                c[0].SetRead(sTag,
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(sTag,
                     bTagIsPointer ? Item.eItemTypes.pfloat32table : Item.eItemTypes.float32table,
                     i32StartIndex, i32Quantity);
-                ErrorResponse e = ReadGroupItems(c, 0, c.Length);
-                if (e != ErrorResponse.Success) return e;
-                if (c[0].bSuccess)
+                ErrorResponse error = ReadGroupItems(aryItems, 0, aryItems.Length);
+                if (error != ErrorResponse.Success) return error;
+                if (aryItems[0].bSuccess)
                 {
-                    c[0].GetData(out f32aryTable);
+                    aryItems[0].GetData(out f32aryTable);
                     return ErrorResponse.Success;
                 }
                 else
@@ -279,15 +279,15 @@ namespace Pelsarix.Controller
             lock (objLock)
             {
                 saryTable = null;
-                Item[] c = NewItemList(1);
-                c[0].SetRead(sTag,
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(sTag,
                     bTagIsPointer ? Item.eItemTypes.pstringtable : Item.eItemTypes.stringtable,
                     i32StartIndex, i32Quantity);
-                ErrorResponse e = ReadGroupItems(c, 0, c.Length);
-                if (e != ErrorResponse.Success) return e;
-                if (c[0].bSuccess)
+                ErrorResponse error = ReadGroupItems(aryItems, 0, aryItems.Length);
+                if (error != ErrorResponse.Success) return error;
+                if (aryItems[0].bSuccess)
                 {
-                    c[0].GetData(out saryTable);
+                    aryItems[0].GetData(out saryTable);
                     return ErrorResponse.Success;
                 }
                 else
@@ -305,13 +305,13 @@ namespace Pelsarix.Controller
             lock (objLock)
             {
                 eStatus = eChartStatus.Stopped;
-                Item[] c = NewItemList(1);
-                c[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pchart : Item.eItemTypes.chart);
-                ErrorResponse e = ReadGroupItems(c, 0, c.Length);
-                if (e != ErrorResponse.Success) return e;
-                if (c[0].bSuccess)
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].SetRead(sTag, bTagIsPointer ? Item.eItemTypes.pchart : Item.eItemTypes.chart);
+                ErrorResponse error = ReadGroupItems(aryItems, 0, aryItems.Length);
+                if (error != ErrorResponse.Success) return error;
+                if (aryItems[0].bSuccess)
                 {
-                    c[0].GetData(out eStatus);
+                    aryItems[0].GetData(out eStatus);
                     return ErrorResponse.Success;
                 }
             }
@@ -380,9 +380,7 @@ namespace Pelsarix.Controller
                     // First pass: build the command text for this item type. Only the types listed
                     // here are valid single reads. Any other type ends the whole call with
                     // ItemFault, and the items after it are left flagged as failed.
-                    Item.eItemTypes t;
-                    t = Items[k].GetItemType();
-                    switch (t)
+                    switch (Items[k].GetItemType())
                     {
                         case Item.eItemTypes.powerupclear:
                             this.AppendStringToCommand("A");
@@ -445,8 +443,8 @@ namespace Pelsarix.Controller
                             // The count is formatted with the shared controller number format, not
                             // the thread culture, so the command text does not depend on the PC's
                             // regional settings.
-                            string S = "0 " + i32HowMuchToGet.ToString(globalControllerNumberFormat) + " -1 MSG.READ";
-                            this.AppendStringToCommand(S);                       
+                            string sCommand = "0 " + i32HowMuchToGet.ToString(globalControllerNumberFormat) + " -1 MSG.READ";
+                            this.AppendStringToCommand(sCommand);                       
                             break;
                         default:
                             LogErrorInformation("Invalid single value read type encountered at index " + k.ToString() + " type " + Items[k].ToString());
@@ -460,8 +458,7 @@ namespace Pelsarix.Controller
                     // Second pass: parse the reply for the same item type. The order of GetValue
                     // calls must match the order of fields in the reply exactly. Adding, removing
                     // or reordering a read would shift every field after it.
-                    t = Items[k].GetItemType();
-                    switch (t)
+                    switch (Items[k].GetItemType())
                     {
                         case Item.eItemTypes.powerupclear:
                             short i16Short;
@@ -594,15 +591,15 @@ namespace Pelsarix.Controller
                             // It is parsed with int.Parse, which throws if the text is not a plain
                             // integer. That exception is not caught here.
                             Int32 i32GoodCount = RemainingResponseBytes;
-                            byte[] ba = null;
-                            if (!GetValue(out ba, i32GoodCount, eReceiveCountedMode.StripSize))
+                            byte[] byaryCount = null;
+                            if (!GetValue(out byaryCount, i32GoodCount, eReceiveCountedMode.StripSize))
                             {
                                 LogErrorInformation("ReadSingleItems(); " + Items[k].GetItemType().ToString() + " failed without a response.");
                                 return ErrorResponse.CommunicationFault;
                             }
-                            String T = AsciiEncoding.GetString(ba, 0, ba.Length);
+                            String sCount = AsciiEncoding.GetString(byaryCount, 0, byaryCount.Length);
                             int i32ChartsRunningCount;
-                            i32ChartsRunningCount = int.Parse(T);
+                            i32ChartsRunningCount = int.Parse(sCount);
                             Items[k].aryVariantReadWriteData = new Item.VariantData[1];
                             Items[k].aryVariantReadWriteData[0] = new Item.VariantData();
                             Items[k].aryVariantReadWriteData[0].i32 = i32ChartsRunningCount;
@@ -663,15 +660,15 @@ namespace Pelsarix.Controller
                             }
                             // The five fields are packed into one int array in reply order. The
                             // two 16-bit fields are widened to 32 bits.
-                            int[] ai = new int[5];
-                            ai[0] = i32ObjectTag;
-                            ai[1] = i16ObjectType;
-                            ai[2] = i16IoCommand;
-                            ai[3] = i32Index;
-                            ai[4] = i32NumberOf;
+                            int[] i32aryObjectInfo = new int[5];
+                            i32aryObjectInfo[0] = i32ObjectTag;
+                            i32aryObjectInfo[1] = i16ObjectType;
+                            i32aryObjectInfo[2] = i16IoCommand;
+                            i32aryObjectInfo[3] = i32Index;
+                            i32aryObjectInfo[4] = i32NumberOf;
                             Items[k].aryVariantReadWriteData = new Item.VariantData[1];
                             Items[k].aryVariantReadWriteData[0] = new Item.VariantData();
-                            Items[k].aryVariantReadWriteData[0].i32ary = ai;
+                            Items[k].aryVariantReadWriteData[0].i32ary = i32aryObjectInfo;
                             Items[k].SetFlags(true, 0);
                             break;
                         case Item.eItemTypes.getmessagequeue:
@@ -821,21 +818,20 @@ namespace Pelsarix.Controller
         {
             lock (objLock)
             {
-                Item.eItemTypes t = Item.eItemTypes.writedatetimefromlocalpctime;
                 // A fresh one-item list is reset, and only its type is set. Write types that are
                 // commands carry no tag or data.
-                Item[] ab = NewItemList(1);
-                ab[0].Reset();
-                ab[0].eType = t;
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].Reset();
+                aryItems[0].eType = Item.eItemTypes.writedatetimefromlocalpctime;
                 Int32 i32Check;
                 // The check value returned is not used here. Only the transport result and the
                 // item's own flag decide the outcome.
-                ErrorResponse PubErr = WriteSingleItems(ab, 0, 1, out i32Check);
-                if (PubErr != ErrorResponse.Success)
+                ErrorResponse error = WriteSingleItems(aryItems, 0, 1, out i32Check);
+                if (error != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
-                if (ab[0].bSuccess)
+                if (aryItems[0].bSuccess)
                 {
                     return ErrorResponse.Success;
                 }
@@ -851,17 +847,16 @@ namespace Pelsarix.Controller
         {
             lock (objLock)
             {
-                Item.eItemTypes t = Item.eItemTypes.stopstrategy;
-                Item[] ab = NewItemList(1);
-                ab[0].Reset();
-                ab[0].eType = t;
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].Reset();
+                aryItems[0].eType = Item.eItemTypes.stopstrategy;
                 Int32 i32Check;
-                ErrorResponse PubErr = WriteSingleItems(ab, 0, 1, out i32Check);
-                if (PubErr != ErrorResponse.Success)
+                ErrorResponse error = WriteSingleItems(aryItems, 0, 1, out i32Check);
+                if (error != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
-                if (ab[0].bSuccess)
+                if (aryItems[0].bSuccess)
                 {
                     return ErrorResponse.Success;
                 }
@@ -876,17 +871,16 @@ namespace Pelsarix.Controller
         {
             lock (objLock)
             {
-                Item.eItemTypes t = Item.eItemTypes.startstrategy;
-                Item[] ab = NewItemList(1);
-                ab[0].Reset();
-                ab[0].eType = t;
+                Item[] aryItems = NewItemList(1);
+                aryItems[0].Reset();
+                aryItems[0].eType = Item.eItemTypes.startstrategy;
                 Int32 i32Check;
-                ErrorResponse PubErr = WriteSingleItems(ab, 0, 1, out i32Check);
-                if (PubErr != ErrorResponse.Success)
+                ErrorResponse error = WriteSingleItems(aryItems, 0, 1, out i32Check);
+                if (error != ErrorResponse.Success)
                 {
                     return ErrorResponse.CommunicationFault;
                 }
-                if (ab[0].bSuccess)
+                if (aryItems[0].bSuccess)
                 {
                     return ErrorResponse.Success;
                 }
