@@ -94,12 +94,10 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                     // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
                                     // The exception text is dropped and nothing is logged; the
                                     // item keeps the not-transferred flag set before the loop.
-                                    _ = ex1.Message;
-
                                     // On this return i32CompletedIndex still holds the index of
                                     // the failing item, so the caller can resume from it.
                                     return ErrorResponse.CommunicationFault;
@@ -164,10 +162,8 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                     // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
-                                    _ = ex1.Message;
-
                                     return ErrorResponse.CommunicationFault;
                                 }
 
@@ -236,10 +232,8 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                     // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
-                                    _ = ex1.Message;
-
                                     return ErrorResponse.CommunicationFault;
                                 }
 
@@ -306,10 +300,8 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                     // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
-                                    _ = ex1.Message;
-
                                     return ErrorResponse.CommunicationFault;
                                 }
 
@@ -379,10 +371,8 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                     // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
-                                    _ = ex1.Message;
-
                                     return ErrorResponse.CommunicationFault;
                                 }
 
@@ -478,10 +468,8 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                 // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
-                                    _ = ex1.Message;
-
                                     return ErrorResponse.CommunicationFault;
                                 }
 
@@ -636,12 +624,10 @@ namespace Pelsarix.Controller
 
                                     }
                                 }
-                                catch (System.Exception ex1) // table write error so tell the world
+                                catch (System.Exception) // table write error so tell the world
                                 {
                                     // Batches sent before the failure stay written on the
                                     // controller even though the item reports failure.
-                                    _ = ex1.Message;
-
                                     // i32CompletedIndex still points at this table item.
                                     return ErrorResponse.CommunicationFault;
                                 }
@@ -769,12 +755,10 @@ namespace Pelsarix.Controller
                                     }
                                 }
                                     // table write error so tell the world
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
                                     // Batches sent before the failure stay written on the
                                     // controller.
-                                    _ = ex1.Message;
-
                                     // i32CompletedIndex still points at this table item.
                                     return ErrorResponse.CommunicationFault;
                                 }
@@ -902,12 +886,10 @@ namespace Pelsarix.Controller
                                     }
                                 }
                                     // table write error so tell the world
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
                                     // Batches sent before the failure stay written on the
                                     // controller.
-                                    _ = ex1.Message;
-
                                     // i32CompletedIndex still points at this table item.
                                     return ErrorResponse.CommunicationFault;
                                 }
@@ -954,10 +936,10 @@ namespace Pelsarix.Controller
                                         int i32LengthBufferIndex = 0;
 
                                         // convert the variable
-                                        byte[] abyLengthtring = new byte[4];
+                                        byte[] abyStringLength = new byte[4];
 
                                         // convert the string length into bytes
-                                        Endian.FromValue(i32Length, Endian.eByteOrdering.Internal, Endian.eByteOrdering.Reverse, ref abyLengthtring, ref i32LengthBufferIndex);
+                                        Endian.FromValue(i32Length, Endian.eByteOrdering.Internal, Endian.eByteOrdering.Reverse, ref abyStringLength, ref i32LengthBufferIndex);
 
                                         // clear the transfer buffer
                                         ResetCommandBuffer();
@@ -972,7 +954,7 @@ namespace Pelsarix.Controller
                                         AppendCRToCommand();
 
                                         // append the length part of the TLW
-                                        AppendBytesToCommand(abyLengthtring, 4);
+                                        AppendBytesToCommand(abyStringLength, 4);
 
                                         // append the actual string element into the buffer
                                         AppendBytesToCommand(aby, aby.Length);
@@ -1005,12 +987,10 @@ namespace Pelsarix.Controller
                                     }
                                 }
                                     // table write error so tell the world
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
                                     // Elements written before the failure stay written on the
                                     // controller.
-                                    _ = ex1.Message;
-
                                     // i32CompletedIndex still points at this table item.
                                     return ErrorResponse.CommunicationFault;
                                 }
@@ -1110,11 +1090,9 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                     // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
                                     // Nothing is logged for this fault.
-                                    _ = ex1.Message;
-
                                     // i32CompletedIndex still points at this chart item.
                                     return ErrorResponse.CommunicationFault;
                                 }
@@ -1188,11 +1166,9 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                     // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
                                     // Nothing is logged for this fault.
-                                    _ = ex1.Message;
-
                                     // i32CompletedIndex still points at this item.
                                     return ErrorResponse.CommunicationFault;
                                 }
@@ -1268,12 +1244,10 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                     // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
                                     // A null i32ary throws in the length check and also ends up
                                     // here as CommunicationFault.
-                                    _ = ex1.Message;
-
                                     // i32CompletedIndex still points at this item.
                                     return ErrorResponse.CommunicationFault;
                                 }
@@ -1332,11 +1306,9 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                     // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
                                     // Nothing is logged for this fault.
-                                    _ = ex1.Message;
-
                                     // i32CompletedIndex still points at this item.
                                     return ErrorResponse.CommunicationFault;
                                 }
@@ -1408,11 +1380,9 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                     // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
                                     // Nothing is logged for this fault.
-                                    _ = ex1.Message;
-
                                     // i32CompletedIndex still points at this item.
                                     return ErrorResponse.CommunicationFault;
                                 }
@@ -1482,11 +1452,9 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                     // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
                                     // Nothing is logged for this fault.
-                                    _ = ex1.Message;
-
                                     // i32CompletedIndex still points at this item.
                                     return ErrorResponse.CommunicationFault;
                                 }
@@ -1577,11 +1545,9 @@ namespace Pelsarix.Controller
                                     TransmitCommand();
                                 }
                                     // if the command failed
-                                catch (System.Exception ex1)
+                                catch (System.Exception)
                                 {
                                     // Nothing is logged for this fault.
-                                    _ = ex1.Message;
-
                                     // i32CompletedIndex still points at this item.
                                     return ErrorResponse.CommunicationFault;
                                 }
@@ -1665,10 +1631,9 @@ namespace Pelsarix.Controller
                     // at the breginning of the list add the new log message
                     listErrorLog.Insert(0, sDisplayLogMessage);
                 }
-                catch (System.Exception ex1)
+                catch (System.Exception)
                 {
                     // Nothing is logged for this fault.
-                    _ = ex1.Message;
                 }
             }
         }
