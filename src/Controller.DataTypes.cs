@@ -92,8 +92,6 @@ namespace Pelsarix.Controller
 
 		#endregion
 		
-		// Begin:GF65
-
 		#region Data Point Information Definition
 
 		internal class DataPointInformation
@@ -246,10 +244,6 @@ namespace Pelsarix.Controller
 
 		} // Data Point Information
 
-		// End:GF65
-
-		// Begin:PID
-
 		#endregion
 
 		#region PAC_PID Definition
@@ -354,11 +348,11 @@ namespace Pelsarix.Controller
 					{
 						// An Automan value of 0 means automatic mode; any other value means
 						// manual.
-						return ((Ival.u32Pid_Automan == 0) ? true : false);
+						return (Ival.u32Pid_Automan == 0);
 					}
 					else
 					{
-						return ((Xval.u32Pid_Automan == 0) ? true : false);
+						return (Xval.u32Pid_Automan == 0);
 					}
 				}
 			}
@@ -531,8 +525,6 @@ namespace Pelsarix.Controller
 				}
 			}
 		}
-
-		// End:PID
 
 		#endregion
 
