@@ -257,13 +257,13 @@ namespace Pelsarix.Controller {
 
 
             sFirmwareVersion = sFirmwareVersion.Substring(1,sFirmwareVersion.Length-1);
-            string[] sv = sFirmwareVersion.Substring(0, sFirmwareVersion.Length - 1).Split('.');
+            string[] saryVersionParts = sFirmwareVersion.Substring(0, sFirmwareVersion.Length - 1).Split('.');
 
             // Worked example: "V9.02B" loses its first character to give "9.02B". The state letter
             // B is dropped, leaving "9.02", which splits into 9 and 2. The value is 9 + 0.02 +
             // 0.0001 × ('B' − 'A') = 9.0201. The minor number must stay below 100 and the letter
             // must stay within 'A'..'Z', or the parts overlap.
-            f64FirmwareVersion = (int.Parse(sv[0]) + 0.01 * int.Parse(sv[1]) + 0.0001 * (Convert.ToByte(cFirmwareState) - (byte)'A'));
+            f64FirmwareVersion = int.Parse(saryVersionParts[0]) + 0.01 * int.Parse(saryVersionParts[1]) + 0.0001 * (Convert.ToByte(cFirmwareState) - (byte)'A');
 			
 			
             return true;

@@ -147,7 +147,7 @@ namespace Pelsarix.Controller
         
         public ErrorResponse OpenSession(string sHost, int i32Port, int i32CommunicationTimeoutMs)
         {
-            int i32 = 0;
+            int i32OpenResult = 0;
 
             lock (objLock)
             {
@@ -171,10 +171,10 @@ namespace Pelsarix.Controller
                 this.sHost = sHost;
                 this.i32Port = i32Port;
 
-                i32 = Tcp.Open(sHost, i32Port, this.CommunicationTimeout);
+                i32OpenResult = Tcp.Open(sHost, i32Port, this.CommunicationTimeout);
 
                 this.bResponseTracking = false;
-                bTcpConnectionOpen = (i32 == 0);
+                bTcpConnectionOpen = (i32OpenResult == 0);
                 this.ResetResponseBuffer();
 
                 if (this.ValidateDevice() != ErrorResponse.Success)
